@@ -160,3 +160,13 @@ namespace CalveVan.Droid
 		}
     }
 }
+
+namespace CalveVan.Droid
+{
+    public delegate void LoginCompleteEvent(object source, LoginCompleteArgs e);
+    public delegate void GetServerApplicationsCompleteEvent(object source, GetServerApplicationsCompleteArgs e);
+    public delegate void InstallationCompleteEvent(object source, InstallationCompleteArgs e);
+    public delegate void UnInstallCompleteEvent(object source, UnInstallCompleteArgs e);
+    public delegate void UpgradeCompleteEvent(object source, UpgradeCompleteArgs e);
+    public delegate void GetClientPreferencesCompleteEvent(object source, GetClientPreferencesCompleteArgs e);
+}

@@ -13,7 +13,6 @@ using System.IO;
 using System.Threading;
 using Android.Widget;
 using System.Security.Cryptography;
-using Android.Media;
 using System.Net.NetworkInformation;
 using Java.IO;
 using Android.Views;

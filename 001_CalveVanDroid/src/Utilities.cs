@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Android.App;
 using Android.Content;
-using Android.Content.Res;
 using Android.OS;
 using CalveVan.Droid.DB;
 namespace CalveVan.Droid

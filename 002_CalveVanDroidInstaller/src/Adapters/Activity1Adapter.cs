@@ -5,10 +5,7 @@ using System.Linq;
 
 using Android.App;
 using Android.Content;
-using Android.Graphics;
-using Android.Text;
-using Android.Text.Style;
-using Android.Util;
+using UrlImageViewHelper;
 using Android.Views;
 using Android.Widget;
 using CalveVan.Droid.DB;
