@@ -21,9 +21,9 @@ namespace CalveVan.Tests
         public static readonly string Example = Root + "/examples" + Bin + "CalveVan.Droid.Example.dll";
 
         readonly string folder = Path.Combine(Path.GetTempPath(), "calvevan-test-" + Guid.NewGuid().ToString("N"));
-        readonly MTA_Installer.Server server;
+        public readonly MTA_Installer.Server Server;
         public readonly StringWriter ServerLog = new StringWriter();
-        public int Port = FreePort();
+        readonly int Port = FreePort();
 
         /// <summary>
         /// Client 1001 has three applications in two categories, first seen: Field (Tracker v3 hosted,
@@ -46,8 +46,8 @@ namespace CalveVan.Tests
   {App(3, "com.test.Timesheets", "Field", "HostedUrl", 2, false, "1001")}
   {App(4, "com.CalveVan.Droid.Installer", "CalveVan", "HostedUrl", installerVersion, mandatory, "")}
 </Data>");
-            server = new MTA_Installer.Server(Path.Combine(folder, "server", "data.xml"), Port, ServerLog);
-            server.Start();
+            Server = new MTA_Installer.Server(Path.Combine(folder, "server", "data.xml"), Port, ServerLog);
+            Server.Start();
         }
 
         string App(int id, string name, string category, string from, int version, bool mandatory, string clients, string fileName = null) =>
@@ -104,7 +104,7 @@ namespace CalveVan.Tests
 
         public void Dispose()
         {
-            server.Stop();
+            Server.Stop();
             Directory.Delete(folder, true);
         }
     }

@@ -34,6 +34,10 @@ static class Device
         public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
 
         public override SynchronizationContext CreateCopy() => this;
+
+        public override void OperationStarted() => Interlocked.Increment(ref pending);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref pending);
     }
 
     internal static string Folder;
@@ -41,6 +45,7 @@ static class Device
     static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
     static readonly List<Dialog> dialogs = new List<Dialog>();
     static Thread uiThread;
+    static int pending;
     static string hud;
 
     static int Main(string[] args)
@@ -73,6 +78,8 @@ static class Device
                 Print(e.Message);
             }
         }
+        // Calls and downloads already started (e.g. a device log) finish before the device ends.
+        SpinWait.SpinUntil(() => pending == 0, 10000);
         return 0;
     }
 
