@@ -305,7 +305,7 @@ static class Device
             screen.Append(indent + view.IdName + " " + view.GetType().Name);
             if (view is TextView text)
                 screen.Append(" \"" + text.Text + "\"");
-            if (view is ImageView image)
+            if (view is ImageView image && image.Image != null)
                 screen.Append(" " + image.Image);
             if (view.Visibility != ViewStates.Visible)
                 screen.Append(" (" + view.Visibility.ToString().ToLower() + ")");
