@@ -92,7 +92,7 @@ static class Device
             {
                 action();
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is ThreadAbortException))
             {
                 Print("FATAL EXCEPTION: main\n" + e);
                 End("crashed");
