@@ -206,25 +206,26 @@ static class Device
         var manifest = XElement.Parse(manifestText);
         var entry = new XElement("package", new[] { "package", "versionCode", "versionName" }
             .Select(name => new XAttribute(name, manifest.Attributes().First(a => a.Name.LocalName == name).Value)));
-        var name = (string)entry.Attribute("package");
-        var packages = LoadPackages();
-        packages.Elements().Where(e => (string)e.Attribute("package") == name).Remove();
-        packages.Add(entry);
-        packages.Save(PackagesFile);
-        Print("package installed: " + name + " " + entry.Attribute("versionName").Value + " (" + entry.Attribute("versionCode").Value + ")");
-        if (App?.Package == name)
-            End("(its package was replaced)");
-        return name;
+        var package = (string)entry.Attribute("package");
+        Change(package, entry, "installed: " + package + " " + entry.Attribute("versionName").Value + " (" + entry.Attribute("versionCode").Value + ")");
+        return package;
     }
 
-    static void Remove(string name)
+    static void Remove(string package) => Change(package, null, "removed: " + package);
+
+    /// <summary>
+    /// Puts the package's new entry (none: removed) in the device's list. The running app ends when
+    /// its own package changes.
+    /// </summary>
+    static void Change(string package, XElement entry, string what)
     {
         var packages = LoadPackages();
-        packages.Elements().Where(e => (string)e.Attribute("package") == name).Remove();
+        packages.Elements().Where(e => (string)e.Attribute("package") == package).Remove();
+        packages.Add(entry);
         packages.Save(PackagesFile);
-        Print("package removed: " + name);
-        if (App?.Package == name)
-            End("(its package was removed)");
+        Print("package " + what);
+        if (App?.Package == package)
+            End("(its package was " + what.Substring(0, what.IndexOf(':')) + ")");
     }
 
     internal static string PreferencesFile(string package, string name) => Path.Combine(Folder, "data", package, "shared_prefs", name + ".xml");
