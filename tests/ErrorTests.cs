@@ -13,7 +13,7 @@ namespace CalveVan.Tests
             using (var device = new Device())
             {
                 var output = device.Run(Device.Installer, "type txtUsername 1001", "type txtPassword wrong", "click btnLogin", "wait Login Failed",
-                    "press OK", "type txtUsername", "type txtPassword", "click btnLogin", "wait Login Failed", "screen");
+                    "press OK", "type txtUsername", "type txtPassword", "click btnLogin", "wait Login Failed");
                 Assert.Equal(2, output.Split(new[] { "dialog shown: Dialog \"Login Failed\": Login Failed. Please Try Again. [OK]" }, 0).Length - 1);
                 Assert.DoesNotContain("activity opened: ApplicationList", output);
             }

@@ -80,9 +80,10 @@ namespace MTA_Installer
                 if (context.Request.HttpMethod == "GET")
                 {
                     var file = Path.Combine(files, Path.GetFileName(context.Request.Url.AbsolutePath));
-                    Print("GET " + context.Request.Url + (File.Exists(file) ? "" : " -> not found"));
-                    response.StatusCode = File.Exists(file) ? 200 : 404;
-                    body = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+                    var found = File.Exists(file);
+                    Print("GET " + context.Request.Url + (found ? "" : " -> not found"));
+                    response.StatusCode = found ? 200 : 404;
+                    body = found ? File.ReadAllBytes(file) : new byte[0];
                 }
                 else
                 {
