@@ -54,7 +54,8 @@ namespace CalveVan.Tests
         {
             using (var device = new Device())
             {
-                var output = device.Run(Device.Installer, "type txtInstallKey KEY-1001", "click btnLogin", "wait lstApplications", "prefs com.CalveVan.Droid.Installer Credentials");
+                var output = device.Run(Device.Installer, "type txtUsername 1001", "type txtPassword wrong", "click btnLogin", "wait Login Failed", "press OK",
+                    "type txtInstallKey KEY-1001", "click btnLogin", "wait lstApplications", "prefs com.CalveVan.Droid.Installer Credentials");
                 Assert.Contains("GetClientByInstallKey(category=MTI, appKey=INSTALLKEY, installKey=KEY-1001)", device.ServerLog.ToString());
                 Assert.Contains("ClientNo = 1001 (string)\nSecurityCode = pw1001 (string)", output);
             }

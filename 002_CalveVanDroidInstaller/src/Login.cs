@@ -100,12 +100,13 @@ namespace CalveVan.Droid.Installer
             // A non-empty install key takes priority over the client number and password.
             if (iKey.Length > 0)
             {
+                credentials = null;
                 controller.GetClientByInstallKey("MTI", "INSTALLKEY", iKey);
             }
             else
             {
-                // Stored so that the completion handler reuses these credentials. On the
-                // install-key path it is left unchanged.
+                // Stored so that the completion handler reuses these credentials. The install-key
+                // path clears them, so that the handler takes the returned client's.
                 credentials = new LoginCredentials(Username, Password);
 
                 try
