@@ -162,6 +162,13 @@ namespace CalveVan.Droid.Installer
 
         void controller_GetApplicationsComplete(object source, GetServerApplicationsCompleteArgs e)
         {
+            if (!e.GetStatus())
+            {
+                AlertDialog failed = Utilities.CreateDialog(this, "Login Failed", "Unable to communicate with the server.");
+                failed.SetButton("OK", (s, ee) => { return; });
+                failed.Show();
+                return;
+            }
             var app = (MyApplication)ApplicationContext;
             // Stores the list on the application object; ApplicationList reads it from there
             // instead of from the intent.
