@@ -45,6 +45,8 @@ namespace CalveVan.Droid
             var intent = new Intent();
             PackageManager manager = _currentActivity.PackageManager;
             intent = manager.GetLaunchIntentForPackage(app);
+            if (intent == null)
+                return;
             intent.AddCategory(Intent.CategoryLauncher);
             _currentActivity.StartActivity(intent);
         }
