@@ -29,7 +29,7 @@ namespace CalveVan.Tests
         /// Client 1001 has three applications in two categories, first seen: Field (Tracker v3 hosted,
         /// Timesheets v2 hosted), Tools (Maps from Google Play). Client 1002 has none.
         /// </summary>
-        public Device(int installerVersion = 1, bool mandatory = false, string trackerFileName = "com.test.Tracker.apk")
+        public Device(int installerVersion = 1, bool mandatory = false, string trackerFileName = "com.test.Tracker.apk", string trackerUrl = null)
         {
             Directory.CreateDirectory(Path.Combine(folder, "server", "files"));
             File.WriteAllText(Path.Combine(folder, "server", "data.xml"), $@"<Data>
@@ -41,7 +41,7 @@ namespace CalveVan.Tests
     <Preference Category=""MTX"" Key=""MTX_OTHER"" Value=""no"" />
   </Client>
   <Client ClientNo=""1002"" SecurityCode=""pw1002"" />
-  {App(1, "com.test.Tracker", "Field", "HostedUrl", 3, false, "1001", trackerFileName)}
+  {App(1, "com.test.Tracker", "Field", "HostedUrl", 3, false, "1001", trackerFileName, trackerUrl)}
   {App(2, "com.test.Maps", "Tools", "GooglePlay", 1, false, "1001")}
   {App(3, "com.test.Timesheets", "Field", "HostedUrl", 2, false, "1001")}
   {App(4, "com.CalveVan.Droid.Installer", "CalveVan", "HostedUrl", installerVersion, mandatory, "")}
@@ -50,9 +50,9 @@ namespace CalveVan.Tests
             Server.Start();
         }
 
-        string App(int id, string name, string category, string from, int version, bool mandatory, string clients, string fileName = null) =>
+        string App(int id, string name, string category, string from, int version, bool mandatory, string clients, string fileName = null, string hostedUrl = null) =>
             $@"<Application ApplicationID=""{id}"" ApplicationName=""{name}"" ApplicationTitle=""{name.Split('.').Last()} App"" VersionCode=""{version}""
-                 VersionString=""{version}.0"" Category=""{category}"" InstallFrom=""{from}"" HostedUrl=""http://ws.calvevan.example/files/{Path.GetFileName(Apk(name, version))}""
+                 VersionString=""{version}.0"" Category=""{category}"" InstallFrom=""{from}"" HostedUrl=""{hostedUrl ?? "http://ws.calvevan.example/files/" + Path.GetFileName(Apk(name, version))}""
                  FileName=""{fileName ?? name + ".apk"}"" Mandatory=""{mandatory.ToString().ToLower()}"" Clients=""{clients}"" />";
 
         /// <summary>

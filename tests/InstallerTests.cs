@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace CalveVan.Tests
@@ -73,6 +75,15 @@ namespace CalveVan.Tests
                 Assert.Contains("CreateDeviceLog log={Subject=InstallFromHostedUrl, Description=Successfully installed com.test.Tracker, LogType=Installation}", records);
                 Assert.Contains("SaveApplications apps={DeviceApplicationInfo={ServerApplicationID=1, VersionCode=3, VersionString=3.0}}", records);
             }
+            // A download that never arrives is cancelled; the next install still goes through.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            using (var device = new Device(trackerUrl: "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/Tracker.apk"))
+            {
+                var output = device.Run(Device.Installer, Then("click btnInstall 1", "wait Downloading Tracker App", "cancel", "click btnInstall 2", "wait Installation is complete"));
+                Assert.Contains("package installed: com.test.Timesheets 2.0 (2)", output);
+            }
+            silent.Stop();
         }
 
         [Fact]

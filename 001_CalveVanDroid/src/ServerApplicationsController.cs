@@ -133,7 +133,6 @@ namespace CalveVan.Droid
             {
                 Directory.CreateDirectory(destinationFolder);
             }
-            webClient.DownloadFileAsync(new Uri(Url), downloadPath);
             webClient.DownloadFileCompleted += delegate(object s, AsyncCompletedEventArgs ee)
             {
                 _currentActivity.RunOnUiThread(() => { progress.Dismiss(); });
@@ -178,6 +177,7 @@ namespace CalveVan.Droid
                 }
                 else
                 {
+                    cancelled = false;
                     _currentActivity.RunOnUiThread(() =>
                     {
                         if (InstallationComplete != null)
@@ -187,6 +187,7 @@ namespace CalveVan.Droid
                     });
                 }
             };
+            webClient.DownloadFileAsync(new Uri(Url), downloadPath);
         }
 
         private static string ResolveDownloadPath(string folder, string filename)
