@@ -29,13 +29,13 @@ namespace CalveVan.Tests
         /// Client 1001 has three applications in two categories, first seen: Field (Tracker v3 hosted,
         /// Timesheets v2 hosted), Tools (Maps from Google Play). Client 1002 has none.
         /// </summary>
-        public Device(int installerVersion = 1, bool mandatory = false, string trackerFileName = "com.test.Tracker.apk", string trackerUrl = null)
+        public Device(int installerVersion = 1, bool mandatory = false, string trackerFileName = "com.test.Tracker.apk", string trackerUrl = null, string pingTime = "30")
         {
             Directory.CreateDirectory(Path.Combine(folder, "server", "files"));
             File.WriteAllText(Path.Combine(folder, "server", "data.xml"), $@"<Data>
   <Client ClientNo=""1001"" SecurityCode=""pw1001"">
     <Preference Category=""MTI"" Key=""INSTALLKEY"" Value=""KEY-1001"" />
-    <Preference Category=""MTW"" Key=""MTW_GPSPINGTIME"" Value=""30"" />
+    <Preference Category=""MTW"" Key=""MTW_GPSPINGTIME"" Value=""{pingTime}"" />
     <Preference Category=""MTW"" Key=""MTW_GPSMINDISTANCE"" Value=""15"" />
     <Preference Category=""MTW"" Key=""MTW_DEPOT"" Value=""East"" />
     <Preference Category=""MTX"" Key=""MTX_OTHER"" Value=""no"" />

@@ -141,6 +141,12 @@ namespace CalveVan.Tests
                 Assert.Contains("Dialog \"Preferences of client 1001\": MTW_GPSPINGTIME = 30, MTW_GPSMINDISTANCE = 15, MTW_DEPOT = East [OK]", output);
                 Assert.Contains("MTW_GPSPINGTIME = 30 (int)\nMTW_GPSMINDISTANCE = 15 (int)\nMTW_DEPOT = East (string)", output);
             }
+            using (var device = new Device(pingTime: "thirty"))
+            {
+                device.Run(Device.Installer, Login);
+                var output = device.Run(Device.Example, "wait Preferences of client");
+                Assert.Contains("Dialog \"Preferences of client 1001\": Unable to fetch the preferences. [OK]", output);
+            }
         }
     }
 }

@@ -267,6 +267,7 @@ namespace CalveVan.Droid
 
         public void GetClientPreferences(LoginCredentials _p_credentials, string _p_category)
         {
+            preferenceError = null;
             _currentActivity.RunOnUiThread(() =>
             {
                 AndroidHUD.AndHUD.Shared.Show(_currentActivity, "Preferences", -1, AndroidHUD.MaskType.Clear);
@@ -280,14 +281,14 @@ namespace CalveVan.Droid
                     var _preferences = server.GetClientPreferences(_p_credentials.ClientNo, _p_credentials.SecurityCode, _p_category).ToList();
                     foreach (var preference in _preferences)
                     {
-                        SetPreference(_currentActivity, "ClientPreferences", preference.PreferenceKey, preference.PreferenceValue, FileCreationMode.WorldReadable);
+                        SetPreference(_currentActivity, "ClientPreferences", preference.PreferenceKey, preference.PreferenceValue, FileCreationMode.Private);
                     }
                     _currentActivity.RunOnUiThread(() =>
                     {
                         AndroidHUD.AndHUD.Shared.Dismiss(_currentActivity);
                         if (GetClientPreferencesComplete != null)
                         {
-                            GetClientPreferencesComplete(this, new GetClientPreferencesCompleteArgs(_preferences));
+                            GetClientPreferencesComplete(this, preferenceError == null ? new GetClientPreferencesCompleteArgs(_preferences) : new GetClientPreferencesCompleteArgs(preferenceError));
                         }
                     });
                 }
@@ -308,16 +309,17 @@ namespace CalveVan.Droid
 
         private void server_GetClientPreferencesCompleted(object sender, CalveVan.Droid.DB.GetClientPreferencesCompletedEventArgs e)
         {
+            preferenceError = null;
             if (e.Error == null)
             {
                 var _preferences = e.Result.ToList();
                 foreach (var preference in _preferences)
                 {
-                    SetPreference(_currentActivity, "ClientPreferences", preference.PreferenceKey, preference.PreferenceValue, FileCreationMode.WorldReadable);
+                    SetPreference(_currentActivity, "ClientPreferences", preference.PreferenceKey, preference.PreferenceValue, FileCreationMode.Private);
                 }
                 if (GetClientPreferencesComplete != null)
                 {
-                    GetClientPreferencesComplete(this, new GetClientPreferencesCompleteArgs(_preferences));
+                    GetClientPreferencesComplete(this, preferenceError == null ? new GetClientPreferencesCompleteArgs(_preferences) : new GetClientPreferencesCompleteArgs(preferenceError));
                 }
             }
             else
@@ -342,6 +344,7 @@ namespace CalveVan.Droid
             string scode = _prefs.GetString("SecurityCode", "NoValue");
         }
 
+        Exception preferenceError;
         private void SetPreference(Activity _p_activity, string _p_category, string _p_key, string _p_value, FileCreationMode _p_filemode)
         {
             _p_activity.RunOnUiThread(() =>
@@ -358,8 +361,9 @@ namespace CalveVan.Droid
                         _prefs.Edit().PutString(_p_key, _p_value).Commit();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    preferenceError = ex;
                 }
             });
         }
