@@ -27,6 +27,8 @@ namespace CalveVan.Tests
                 device.Server.Stop();
                 var output = device.Run(Device.Installer, "type txtUsername 1001", "type txtPassword pw1001", "click btnLogin", "wait Login Failed");
                 Assert.Contains("Dialog \"Login Failed\": Unable to communicate with the server. [OK]", output);
+                output = device.Run(Device.Example, "wait Preferences of client");
+                Assert.Contains("Dialog \"Preferences of client 0\": Unable to fetch the preferences. [OK]", output);
             }
         }
 

@@ -162,6 +162,7 @@ namespace CalveVan.Droid
             catch (Exception)
             {
                 a.RunOnUiThread(dismissOnError);
+                completeAction.Invoke(false);
             }
 
         }
