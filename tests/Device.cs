@@ -17,7 +17,7 @@ namespace CalveVan.Tests
         static readonly string Base = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/";
         static readonly string Root = Path.GetFullPath(Base + "../../../..");
         static readonly string Bin = Base.Substring(Path.Combine(Root, "tests").Length);
-        public static readonly string Installer = Root + "/002_CalveVanDroidInstaller" + Bin + "CalveVan.Droid.Installer.dll";
+        public static readonly string Installer = Root + "/CalveVan.Droid.Installer" + Bin + "CalveVan.Droid.Installer.dll";
         public static readonly string Example = Root + "/examples" + Bin + "CalveVan.Droid.Example.dll";
 
         readonly string folder = Path.Combine(Path.GetTempPath(), "calvevan-test-" + Guid.NewGuid().ToString("N"));
