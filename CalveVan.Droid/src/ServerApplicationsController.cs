@@ -42,9 +42,7 @@ namespace CalveVan.Droid
 
         public void Run(string app)
         {
-            var intent = new Intent();
-            PackageManager manager = _currentActivity.PackageManager;
-            intent = manager.GetLaunchIntentForPackage(app);
+            var intent = _currentActivity.PackageManager.GetLaunchIntentForPackage(app);
             if (intent == null)
                 return;
             intent.AddCategory(Intent.CategoryLauncher);

@@ -34,8 +34,6 @@ namespace CalveVan.Droid
             completeAction = (result) => { };
             //get versioninformation
             //create a call to get verion codes
-            MTA_Installer server = Utilities.GetServiceClient();
-
             var info = a.PackageManager.GetPackageInfo(application, Android.Content.PM.PackageInfoFlags.MetaData);
             CheckForUpdate(credentials,application, info.VersionCode);
 

@@ -132,10 +132,9 @@ namespace CalveVan.Droid
         static IList<Android.Content.PM.ApplicationInfo> installAndroidApps;
         internal static IList<Android.Content.PM.ApplicationInfo> InstalledAndroidApps ( Activity a ) {
             if (installAndroidApps == null) {
-                var result =
+                installAndroidApps =
                 a.ApplicationContext.PackageManager.GetInstalledApplications(Android.Content.PM.PackageInfoFlags
                                                                                  .MetaData);
-                installAndroidApps = result;
             }
             return installAndroidApps;
         }
