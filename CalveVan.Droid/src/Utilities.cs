@@ -129,20 +129,20 @@ namespace CalveVan.Droid
             dialog.SetCancelable(cancelable);
             return dialog;
         }
-        static IList<Android.Content.PM.ApplicationInfo> installAndroidApps;
+        static IList<Android.Content.PM.ApplicationInfo> installedAndroidApps;
         internal static IList<Android.Content.PM.ApplicationInfo> InstalledAndroidApps ( Activity a ) {
-            if (installAndroidApps == null) {
-                installAndroidApps =
+            if (installedAndroidApps == null) {
+                installedAndroidApps =
                 a.ApplicationContext.PackageManager.GetInstalledApplications(Android.Content.PM.PackageInfoFlags
                                                                                  .MetaData);
             }
-            return installAndroidApps;
+            return installedAndroidApps;
         }
         /// <summary>
         /// Clear any cached  information after installing an application.
         /// </summary>
         public static void ClearCache() {
-            installAndroidApps = null;
+            installedAndroidApps = null;
         }
         public static List<ServerApplicationInfo> RefreshInstallationStatus(Activity currentActivity, List<DB.ServerApplicationInfo> apps)
         {
