@@ -134,7 +134,7 @@ namespace CalveVan.Droid
             webClient.DownloadFileCompleted += delegate(object s, AsyncCompletedEventArgs ee)
             {
                 _currentActivity.RunOnUiThread(() => { progress.Dismiss(); });
-                if (!cancelled)
+                if (!ee.Cancelled)
                 {
                     if (ee.Error != null)
                     {
@@ -175,7 +175,6 @@ namespace CalveVan.Droid
                 }
                 else
                 {
-                    cancelled = false;
                     _currentActivity.RunOnUiThread(() =>
                     {
                         if (InstallationComplete != null)
@@ -203,11 +202,9 @@ namespace CalveVan.Droid
             return null;
         }
 
-        bool cancelled = false;
         WebClient webClient;
         void progress_CancelEvent(object sender, EventArgs e)
         {
-            cancelled = true;
             webClient.CancelAsync();
         }
         void webClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
